@@ -6,8 +6,6 @@ using System.IO.Ports;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using RS485_HUB.app_data;
-using RS485_HUB.bl;
 using RS485_HUB.struct_t;
 
 

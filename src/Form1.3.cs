@@ -9,7 +9,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.Security.Cryptography;
-using static RS485_HUB.app_TransmitDef_Union;
 
 
 namespace RS485_HUB
@@ -78,7 +77,7 @@ namespace RS485_HUB
                 byte[] temp_package_send = new byte[temp_write_arr.Length];
                 int temp_package_send_index = 0;
 
-                byte[] cpu_bt_1;
+                uint[] cpu_bt_1;
                 // Each pass sends one 11-byte request that carries only the packet index, then
                 // waits for one fixed-length reply.
                 for (int i = 0; i < count; i++)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using RS485_HUB.struct_t;
-using RS485_HUB.device;
 using System.Threading;
 using System.IO.Ports;
 using System.IO;
@@ -10,7 +9,6 @@ using System.Drawing;
 
 using System.Text;
 using System.Collections;
-using RS485_HUB.util;
 
 namespace RS485_HUB
 {
@@ -18,6 +16,8 @@ namespace RS485_HUB
     {
 
         Thread rev_by_my;   // 串口数据接收线程
+        SerialPort serial_ = new SerialPort();  // 与设备连接的串口
+        public static APP_TransmitDef_union app_TransmitDef_Union = new APP_TransmitDef_union();  // 设备配置结构体
 
         private GroupBox groupBox1;
         private GroupBox groupBox2;
