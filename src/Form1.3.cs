@@ -42,11 +42,9 @@ namespace RS485_HUB
                 // The local struct is serialized only to learn the size of the settings image. Its
                 // length decides how many packets to request and how many received bytes to keep.
                 byte[] temp_write_arr= app_TransmitDef_Union.App_transmit.Serialize();           
-                // The division is integer division and happens before the cast to double, so
-                // Ceiling never rounds anything up. For example, a length of 1030 with 512 bytes
-                // per packet gives 2, not 3. Any remainder bytes are never requested, and their
-                // part of the buffer stays zero.
-                int count = (int)Math.Ceiling((double)(temp_write_arr.Length / UtilParam.WRITE_PACKAGE_EVERY));
+                // The division is done in double so Ceiling rounds up: a 748-byte image with 520
+                // bytes per packet takes 2 packets.
+                int count = (int)Math.Ceiling((double)temp_write_arr.Length / UtilParam.WRITE_PACKAGE_EVERY);
 
                 // count can only be negative if WRITE_PACKAGE_EVERY is negative. A zero count
                 // skips the loop and deserializes a buffer that is all zeros.
@@ -706,7 +704,7 @@ namespace RS485_HUB
                 byte[] temp_write_arr = app_TransmitDef_Union.App_transmit.Serialize();
 
                 // 数据长度大于等于1 先不考虑小于1的
-                int upload_package_count = (int)Math.Ceiling((double)(temp_write_arr.Length / UtilParam.WRITE_PACKAGE_EVERY));
+                int upload_package_count = (int)Math.Ceiling((double)temp_write_arr.Length / UtilParam.WRITE_PACKAGE_EVERY);
                 if (upload_package_count < 0)//长度小于1已经出问题了
                 {
                     upload_package_count = 0;

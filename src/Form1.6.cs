@@ -147,6 +147,7 @@ namespace RS485_HUB
             cmb_baud_rs485_1 = new ComboBox();
             label9 = new Label();
             btn_factory = new Button();
+            btn_join_set = new Button();
             btn_reset = new Button();
             btn_save = new Button();
             btn_read_info_2 = new Button();
@@ -1514,6 +1515,16 @@ namespace RS485_HUB
             btn_factory.Text = "恢复出厂";
             btn_factory.UseVisualStyleBackColor = true;
             btn_factory.Click += new EventHandler(btn_factory_Click);
+            // btn_join_set
+            btn_join_set.Cursor = Cursors.Hand;
+            btn_join_set.Font = new Font("微软雅黑", 10.5F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
+            btn_join_set.Location = new Point(764, 598);
+            btn_join_set.Name = "btn_join_set";
+            btn_join_set.Size = new Size(85, 32);
+            btn_join_set.TabIndex = 4;
+            btn_join_set.Text = "配置模式";
+            btn_join_set.UseVisualStyleBackColor = true;
+            btn_join_set.Click += new EventHandler(btn_join_set_Click);
             // btn_reset
             btn_reset.Cursor = Cursors.Hand;
             btn_reset.Font = new Font("微软雅黑", 10.5F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
@@ -1600,6 +1611,7 @@ namespace RS485_HUB
             this.Controls.Add(groupBox2);
             this.Controls.Add(groupBox1);
             this.Controls.Add(btn_factory);
+            this.Controls.Add(btn_join_set);
             this.Controls.Add(btn_reset);
             this.Controls.Add(mstool);
             this.Controls.Add(btn_read_info_2);

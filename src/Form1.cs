@@ -129,6 +129,7 @@ namespace RS485_HUB
         private TextBox txt_outtime_rs485_1;
         private Label label35;
         private Button btn_factory;
+        private Button btn_join_set;
         private TextBox txt_Addr_Offset;
         private Label label45;
         private CheckBox cb_rs485_1_white_list_switch;

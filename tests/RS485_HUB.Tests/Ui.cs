@@ -115,12 +115,61 @@ namespace RS485_HUB.Tests
             Path = process.StandardOutput.ReadLine();
         }
 
+        /// <summary>Stops the stand-in answering, as a hub that is switched off.</summary>
+        public void Pause() => Process.Start("kill", "-STOP " + process.Id).WaitForExit();
+
         public void Dispose()
         {
             process.Kill();
             process.WaitForExit();
             File.Delete(Path);
             File.Delete(FirmwareOut);
+        }
+    }
+}
+
+namespace RS485_HUB.Tests
+{
+    /// <summary>
+    /// A new main window and a hub stand-in; connected through 连接设备 unless asked not to.
+    /// </summary>
+    public sealed class Session : IDisposable
+    {
+        public readonly Form1 Form;
+        public readonly HubStandIn Hub = new HubStandIn();
+
+        public Session(bool connect = true)
+        {
+            UtilParam.CONSTATUS = 0;
+            UtilParam.READSTATUS = 0;
+            UtilParam.working = 0;
+            Form = Ui.Make(() => new Form1());
+            if (connect)
+            {
+                Ui.SetText(Form, "cm_serialport", Hub.Path);
+                Act("btn_con_Click", "连接已打开");
+            }
+        }
+
+        /// <summary>Clicks a button and waits for the status line to start with the text.</summary>
+        public void Act(string handler, string status, int ms = 10000)
+        {
+            Ui.Click(Form, handler);
+            Stopwatch watch = Stopwatch.StartNew();
+            while (UtilParam.working != 0 && watch.ElapsedMilliseconds < ms)
+                Thread.Sleep(10);
+            Assert.Equal(status, Ui.WaitText(Form, "lb_status", status, ms));
+            Thread.Sleep(50);
+        }
+
+        public string Text(string control) => Ui.Text(Form, control);
+
+        public void Dispose()
+        {
+            if (UtilParam.CONSTATUS == 1)
+                Ui.Run(() => Form.close_serial());
+            UtilParam.CONSTATUS = 0;
+            Hub.Dispose();
         }
     }
 }
