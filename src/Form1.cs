@@ -832,10 +832,6 @@ namespace RS485_HUB
                 {
                     lb_status.Text = "异常，长度不一致!";
                     lb_status.ForeColor = Color.Red;
-                    // The error text is cleared right after it is set, so this path leaves the
-                    // status label blank.
-                    lb_status.Text = "";
-                    lb_status.ForeColor = Color.Red;
                     return;
                 }
                 byte[] insb_bytes = new byte[send_bytes.Length];

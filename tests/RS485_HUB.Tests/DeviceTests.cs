@@ -71,6 +71,9 @@ namespace RS485_HUB.Tests
                     Ui.Get<RadioButton>(s.Form, "rb_runmodel_4").Checked = true;
                     Ui.Get<ComboBox>(s.Form, "cmb_addr_length").SelectedIndex = 1;
                 });
+                // as the 配置 dialogs leave them
+                Form1.app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart3_Conf.AddrMask[2] = 0xFF00;
+                Form1.app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart5_Conf.WhiteList[31] = 77;
 
                 s.Act("btn_save_Click", "保存信息成功!");
                 s.Act("btn_read_info_Click", "读取信息完成");
@@ -85,6 +88,8 @@ namespace RS485_HUB.Tests
                 Assert.Equal("5", s.Text("txt_Addr_Offset"));
                 Assert.True(Ui.Run(() => Ui.Get<RadioButton>(s.Form, "rb_runmodel_4").Checked));
                 Assert.Equal("2", s.Text("cmb_addr_length"));
+                Assert.Equal(0xFF00, Form1.app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart3_Conf.AddrMask[2]);
+                Assert.Equal(77, Form1.app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart5_Conf.WhiteList[31]);
             }
         }
 
