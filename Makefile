@@ -13,7 +13,7 @@ test: $(STUB)
 	LD_PRELOAD=$(STUB) xvfb-run -a dotnet test tests/RS485_HUB.Tests
 
 run: all
-	python3 stubs/hub_device.py $(HUB_LINK) /tmp/ttyHUB0.firmware & \
+	python3 stubs/hub_device.py $(HUB_LINK) $(HUB_LINK).firmware & \
 	LD_PRELOAD=$(STUB) mono src/bin/Debug/net48/RS485_HUB.exe; kill $$!
 
 .PHONY: all test run
