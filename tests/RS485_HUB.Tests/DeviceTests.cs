@@ -8,8 +8,6 @@ namespace RS485_HUB.Tests
     /// </summary>
     public class DeviceTests
     {
-        static int Index(Session s, string combo) => Ui.Run(() => Ui.Get<ComboBox>(s.Form, combo).SelectedIndex);
-
         static bool Checked(Session s, string box) => Ui.Run(() => Ui.Get<CheckBox>(s.Form, box).Checked);
 
         [Fact]

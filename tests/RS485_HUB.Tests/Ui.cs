@@ -55,13 +55,13 @@ namespace RS485_HUB.Tests
         public static T Get<T>(object target, string name) =>
             Run(() => (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target));
 
-        /// <summary>Calls a click handler (or any method) on the UI thread.</summary>
+        /// <summary>Calls a click handler on the UI thread.</summary>
         public static void Click(object target, string handler) =>
             Run(() => Call(target, handler));
 
-        public static object Call(object target, string method, params object[] args) =>
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                .Invoke(target, args.Length == 0 ? new object[] { target, EventArgs.Empty } : args);
+        public static object Call(object target, string handler) =>
+            target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                .Invoke(target, new object[] { target, EventArgs.Empty });
 
         public static string Text(object target, string control) => Run(() => Get<Control>(target, control).Text);
 
@@ -77,7 +77,7 @@ namespace RS485_HUB.Tests
             return text;
         }
 
-        /// <summary>Waits for a form of type T (a dialog or a message box) to be open.</summary>
+        /// <summary>Waits for a visible form that matches (a dialog or a message box).</summary>
         public static Form WaitForm(Func<Form, bool> match, int ms = 10000)
         {
             Stopwatch watch = Stopwatch.StartNew();
