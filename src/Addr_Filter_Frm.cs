@@ -28,7 +28,7 @@ namespace RS485_HUB
             this.Text = "RS-485 CH" + port + " 地址掩码配置";
             for (int i = 0; i < UtilParam.MASK_LIST_SIZE; i++)
             {
-                dgv_addr_filter.Rows.Add(i + 1, usart_conf.AddrMask[i], usart_conf.Addr[i]);
+                dgv_addr_filter.Rows.Add(i + 1, usart_conf.AddrMask[i] + "", usart_conf.Addr[i] + "");
             }
         }
 

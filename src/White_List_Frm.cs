@@ -27,7 +27,7 @@ namespace RS485_HUB
             this.Text = "RS-485 CH" + port + " 白名单配置";
             for (int i = 0; i < UtilParam.WHITE_LIST_SIZE; i++)
             {
-                dgv_white_list.Rows.Add(i + 1, usart_conf.WhiteList[i]);
+                dgv_white_list.Rows.Add(i + 1, usart_conf.WhiteList[i] + "");
             }
         }
 

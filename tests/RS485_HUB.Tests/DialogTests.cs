@@ -19,8 +19,15 @@ namespace RS485_HUB.Tests
             return Ui.WaitForm(f => f is T);
         }
 
-        static void SetCell(Form dialog, string grid, int row, int column, string value) =>
-            Ui.Run(() => Ui.Get<DataGridView>(dialog, grid).Rows[row].Cells[column].Value = value);
+        // types the value into the cell through the grid's editor, as a user does
+        static void SetCell(Form dialog, string grid, int row, int column, string value) => Ui.Run(() =>
+        {
+            DataGridView dgv = Ui.Get<DataGridView>(dialog, grid);
+            dgv.CurrentCell = dgv.Rows[row].Cells[column];
+            dgv.BeginEdit(true);
+            dgv.EditingControl.Text = value;
+            dgv.EndEdit();
+        });
 
         [Fact]
         public void Mask_dialog_writes_port_3_lists_only()
