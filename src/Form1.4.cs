@@ -42,10 +42,8 @@ namespace RS485_HUB
                 // clear it again, or the connect button stays locked.
                 UtilParam.working = 1;
                 UtilParam.CUR_UART = cm_serialport.Text;
-                // Convert.ToInt32 throws on empty or non-numeric text. This handler has no try
-                // block, so the exception escapes the click handler before any of the checks below
-                // run.
-                UtilParam.CUR_BAUD = Convert.ToInt32(com_baudrate_show.Text);
+                // Empty or non-numeric text leaves CUR_BAUD at 0, which the check below refuses.
+                int.TryParse(com_baudrate_show.Text, out UtilParam.CUR_BAUD);
                 UtilParam.CUR_PARITY = comParityBits.Text;
                 UtilParam.CUR_DATABITS = comDataBits.Text;
                 UtilParam.CUR_STOPBITS = comStopBits.Text;
@@ -59,13 +57,13 @@ namespace RS485_HUB
                         lb_status.Text = "串口不能为空值";
                         lb_status.ForeColor = Color.Red;
                     }));
-                    // working is cleared here before returning. The baud-rate branch below returns
-                    // without clearing it.
+                    // working is cleared here before returning, as in the baud-rate branch below.
                     return;
                 }
-                else if (UtilParam.CUR_BAUD.Equals(""))
+                else if (UtilParam.CUR_BAUD == 0)
                 {
                     //"波特率为空
+                    UtilParam.working = 0;
                     this.Invoke(new EventHandler(delegate
                     {
                         lb_status.Text = "波特率不能为空值";

@@ -139,6 +139,13 @@ namespace RS485_HUB.Tests
                 Ui.SetText(s.Form, "cm_serialport", "");
                 s.Act("btn_con_Click", "串口不能为空值");
                 Assert.Equal(0, UtilParam.CONSTATUS);
+
+                // an empty baud rate is refused, and the next connect is not locked out
+                Ui.SetText(s.Form, "cm_serialport", s.Hub.Path);
+                Ui.SetText(s.Form, "com_baudrate_show", "");
+                s.Act("btn_con_Click", "波特率不能为空值");
+                Ui.SetText(s.Form, "com_baudrate_show", "115200");
+                s.Act("btn_con_Click", "连接已打开");
             }
         }
 
