@@ -950,12 +950,12 @@ namespace RS485_HUB
                 {
                     if ((serial_ != null) && serial_.IsOpen)
                     {
-                        usb_recv_len = serial_.BytesToRead;
+                        usb_recv_len = Math.Min(serial_.BytesToRead, UtilParam.USB_RECV_FRAME_MAX_LEN_ONCE);
                         if (usb_recv_len > 0)
                         {
                             // A fresh buffer of USB_RECV_FRAME_MAX_LEN_ONCE bytes is made on each
-                            // read; if BytesToRead exceeds that size, Read throws and the pending
-                            // bytes stay in the driver buffer for the next pass.
+                            // read; at most that many bytes are read, and the rest stay in the
+                            // driver buffer for the next pass.
                             usb_recv_frame_temp = new byte[UtilParam.USB_RECV_FRAME_MAX_LEN_ONCE];
 
                             serial_.Read(usb_recv_frame_temp, 0, usb_recv_len);
