@@ -338,9 +338,8 @@ namespace RS485_HUB
                     }  
                     cmb_priority_Channel.DataSource = cmbDataSource;
                     // Priority_Channel is used directly as a list index: 0 means none and 1 means
-                    // CH2. Its value must be below the entry count, 3 for two channels, or setting
-                    // SelectedIndex throws ArgumentOutOfRangeException.
-                    cmb_priority_Channel.SelectedIndex = app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel;
+                    // CH2. A value at or above the entry count, 3 for two channels, shows 0.
+                    cmb_priority_Channel.SelectedIndex = app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel < cmbDataSource.Count ? app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel : 0;
                 }
                 else if (UtilParam.DEV_TYPE == 4)
                 {
@@ -357,7 +356,7 @@ namespace RS485_HUB
                     cmb_priority_Channel.DataSource = cmbDataSource;
                     // With four channels the list runs from "不设置" through CH5, so valid
                     // Priority_Channel values here are 0 to 4.
-                    cmb_priority_Channel.SelectedIndex = app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel;
+                    cmb_priority_Channel.SelectedIndex = app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel < cmbDataSource.Count ? app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel : 0;
                 }
                 else
                 {

@@ -633,8 +633,7 @@ namespace RS485_HUB
                         gb_rs_485_5.Enabled = false;
 
                         // Item 0 is "不设置", meaning no priority channel, and items 1 to DEV_TYPE
-                        // are CH2 onward. A stored Priority_Channel larger than DEV_TYPE makes the
-                        // SelectedIndex assignment throw, and the catch block reports that.
+                        // are CH2 onward. A stored Priority_Channel larger than DEV_TYPE shows 0.
                         IList<string> arr = new List<string>();
                         arr.Add("不设置");
                         for (int i = 0; i < (int)(UtilParam.DEV_TYPE); i++)
@@ -643,7 +642,7 @@ namespace RS485_HUB
                         }
                         cmb_priority_Channel.DataSource = arr;
 
-                        cmb_priority_Channel.SelectedIndex = (int)(app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel);
+                        cmb_priority_Channel.SelectedIndex = app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel < arr.Count ? (int)(app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel) : 0;
                     }
                     else if (UtilParam.DEV_TYPE == 4)
                     {
@@ -660,7 +659,7 @@ namespace RS485_HUB
                         }
                         cmb_priority_Channel.DataSource = arr;
 
-                        cmb_priority_Channel.SelectedIndex = (int)(app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel);
+                        cmb_priority_Channel.SelectedIndex = app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel < arr.Count ? (int)(app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel) : 0;
                     }
                     else
                     {

@@ -48,6 +48,14 @@ namespace RS485_HUB.Tests
                 }
                 Assert.True(Ui.Run(() => Ui.Get<GroupBox>(s.Form, "gb_rs_485_5").Enabled));
                 Assert.True(Ui.Run(() => Ui.Get<RadioButton>(s.Form, "rb_runmodel_3").Checked));
+
+                // a two-channel hub that holds CH5 as its priority channel still reads, showing 不设置
+                Form1.app_TransmitDef_Union.App_transmit.appInfoTypeDef.DeviceModel[6] = (byte)'2';
+                Ui.Run(() => Ui.Get<ComboBox>(s.Form, "cmb_priority_Channel").SelectedIndex = 4);
+                s.Act("btn_save_Click", "保存信息成功!");
+                s.Act("btn_read_info_Click", "读取信息完成");
+                Assert.Equal("不设置", s.Text("cmb_priority_Channel"));
+                Assert.False(Ui.Run(() => Ui.Get<GroupBox>(s.Form, "gb_rs_485_5").Enabled));
             }
         }
 

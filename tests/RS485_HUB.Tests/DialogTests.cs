@@ -95,6 +95,15 @@ namespace RS485_HUB.Tests
 
             Assert.Equal(748 * 2, text.Length);
             Assert.Equal(bytes, image.Desserialize(read).Serialize());
+
+            // import_m shows the image; a priority channel past a two-channel list shows 不设置
+            Form1 form = Ui.Make(() => new Form1());
+            Form1.app_TransmitDef_Union.App_transmit = image.Desserialize(read);
+            Form1.app_TransmitDef_Union.App_transmit.appInfoTypeDef.DeviceModel[6] = (byte)'2';
+            Form1.app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel = 3;
+            Ui.Run(() => form.give_val_2_ui_set_info());
+            Assert.Equal("不设置", Ui.Text(form, "cmb_priority_Channel"));
+            Assert.True(Ui.Run(() => Ui.Get<GroupBox>(form, "gb_rs_485_3").Enabled));
         }
     }
 }
