@@ -95,10 +95,7 @@ namespace RS485_HUB
                     {
                         uploadCirclef[4] = 0x01;
                     }
-                    // This shifts left instead of right, so the high byte is always 0 once the
-                    // value is cast to byte. Only indexes up to 255 are actually carried, in byte
-                    // 6.
-                    uploadCirclef[5] = (byte)(i << 8);//总包索引hi
+                    uploadCirclef[5] = (byte)(i >> 8);//总包索引hi
                     uploadCirclef[6] = (byte)(i & (0xFF));//总包索引low
 
                     uploadCirclef[7] = 0x00; // 整包数据长度high
@@ -739,8 +736,7 @@ namespace RS485_HUB
                         upload_circle[idx++] = 0x01;
                     }
 
-                    // Unlike the read request, the index here is shifted right, so the high byte
-                    // is correct.
+                    // As in the read request, the index is shifted right for the high byte.
                     upload_circle[idx++] = (byte)(upload_package_idx >> 8);//总包索引hi
                     upload_circle[idx++] = (byte)(upload_package_idx);//总包索引low
 
@@ -789,16 +785,15 @@ namespace RS485_HUB
                         _send_len = idx;
                  
 
-                    { serial_.Write(upload_circle, 0, _send_len); }
-
-
-                    // This reset happens after Write. If a fast reply arrives before the counters
-                    // are cleared, it is lost and shows up as a timeout.
+                    // The counters are cleared before Write, as in the read, so a fast reply is
+                    // counted.
                     if (serial_.IsOpen)
                     {
                         UtilParam.REV_LEN = 0;
                         usb_recv_index = 0;
                     }
+
+                    { serial_.Write(upload_circle, 0, _send_len); }
 
                     // Ordinary packets and the last packet each have their own expected reply
                     // length.

@@ -135,11 +135,9 @@ namespace RS485_HUB
             }
             catch (Exception)
             {
-                this.Invoke(new EventHandler(delegate
-                {
-                    lb_status.Text = "写入连接串口配置信息失败.";
-                    lb_status.ForeColor = Color.Red;
-                }));
+                // The process is killed below, so the failure is shown in a message box, not on
+                // the status line.
+                MessageBoxEx.Show(this, "写入连接串口配置信息失败.", "温馨提示");
             }
             // Killing the process stops any worker threads that are still blocked in serial waits.
             // The downside is that nothing after this line, and no normal shutdown step, ever
