@@ -59,7 +59,7 @@ namespace RS485_HUB
                     return;
                 }
                 //总头9，后面是数据，尾4: 数据head 9 + data [data.length] + CRC2 + ".E"(2) 
-                byte[] uploadCirclef = new byte[11];
+                byte[] read_request = new byte[11];
                 // Holds one whole reply frame: a 9-byte head, the data, 2 CRC bytes and the 2-byte
                 // ".E" tail, in the byte order 0x45, 0x2E.
                 byte[] data = new byte[UtilParam.READ_PACKAGE_EVERY_I];
@@ -68,8 +68,8 @@ namespace RS485_HUB
                 int temp_tail = 4;
                 // This is the payload size of each reply. For example, a READ_PACKAGE_EVERY_I of
                 // 525 gives 525 - 9 - 4 = 512 data bytes.
-                int temp_data_1 = (int)(UtilParam.READ_PACKAGE_EVERY_I - temp_head - temp_tail);//数据长度
-                byte[] temp_master_recv = new byte[temp_data_1];
+                int temp_data_len = (int)(UtilParam.READ_PACKAGE_EVERY_I - temp_head - temp_tail);//数据长度
+                byte[] temp_master_recv = new byte[temp_data_len];
                 // Sized to the local serialized length, so bytes the device sends beyond that
                 // length are dropped.
                 byte[] temp_package_send = new byte[temp_write_arr.Length];
@@ -80,29 +80,29 @@ namespace RS485_HUB
                 // waits for one fixed-length reply.
                 for (int i = 0; i < count; i++)
                 {
-                    uploadCirclef[0] = 0x68;
-                    uploadCirclef[1] = 0x3A;
-                    uploadCirclef[2] = UtilParam.READ_CMD;//读操作
-                    uploadCirclef[3] = UtilParam.READ_INFO_CMD;//功能码
+                    read_request[0] = 0x68;
+                    read_request[1] = 0x3A;
+                    read_request[2] = UtilParam.READ_CMD;//读操作
+                    read_request[3] = UtilParam.READ_INFO_CMD;//功能码
                                                                // 结尾标识
                     if (i == count - 1) //下个是尾
                     {
                         // 0x00 marks the last packet and 0x01 means more packets follow. The save
                         // frames use the same flag.
-                        uploadCirclef[4] = 0x00;
+                        read_request[4] = 0x00;
                     }
                     else
                     {
-                        uploadCirclef[4] = 0x01;
+                        read_request[4] = 0x01;
                     }
-                    uploadCirclef[5] = (byte)(i >> 8);//总包索引hi
-                    uploadCirclef[6] = (byte)(i & (0xFF));//总包索引low
+                    read_request[5] = (byte)(i >> 8);//总包索引hi
+                    read_request[6] = (byte)(i & (0xFF));//总包索引low
 
-                    uploadCirclef[7] = 0x00; // 整包数据长度high
-                    uploadCirclef[8] = 0x00; // 整包数据长度Low
+                    read_request[7] = 0x00; // 整包数据长度high
+                    read_request[8] = 0x00; // 整包数据长度Low
 
-                    uploadCirclef[9] = 0x45; // E
-                    uploadCirclef[10] = 0x2E; // .
+                    read_request[9] = 0x45; // E
+                    read_request[10] = 0x2E; // .
 
                     // The port is checked again on every packet because it can close in the middle
                     // of a transfer.
@@ -125,7 +125,7 @@ namespace RS485_HUB
                         // that arrive after the send are counted.
                         UtilParam.REV_LEN = 0;
                         usb_recv_index = 0;
-                        serial_.Write(uploadCirclef, 0, uploadCirclef.Length);//发送查询指令
+                        serial_.Write(read_request, 0, read_request.Length);//发送查询指令
                     }
 
                     // Polls until the receive side has a full frame, or until MAX_TIME polls have
@@ -196,7 +196,7 @@ namespace RS485_HUB
                     }
 
                     //获取主体数据，计算CRC 并进行比对
-                    for (int k = 0; k < temp_data_1; k++)
+                    for (int k = 0; k < temp_data_len; k++)
                     {
                         // The CRC covers only the payload, from offset 9 up to the CRC bytes, and
                         // never the head. The save path uses the same layout.
@@ -217,7 +217,7 @@ namespace RS485_HUB
                     }
 
                     //添加数据
-                    for (int k = 0; k < temp_data_1; k++)
+                    for (int k = 0; k < temp_data_len; k++)
                     {
                         // Payload bytes past the serialized length are dropped, so the last
                         // packet's padding never reaches the struct.
@@ -231,7 +231,7 @@ namespace RS485_HUB
 
                 }
                 //传给结构体进行反序列化
-                app_TransmitDef_Union.App_transmit = app_TransmitDef_Union.App_transmit.Desserialize(temp_package_send);
+                app_TransmitDef_Union.App_transmit = app_TransmitDef_Union.App_transmit.Deserialize(temp_package_send);
 
 
                 //获取cpuid

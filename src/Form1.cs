@@ -15,7 +15,7 @@ namespace RS485_HUB
     public partial class Form1 : Form
     {
 
-        Thread rev_by_my;   // 串口数据接收线程
+        Thread recv_thread;   // 串口数据接收线程
         SerialPort serial_ = new SerialPort();  // 与设备连接的串口
         public static APP_TransmitDef_union app_TransmitDef_Union = new APP_TransmitDef_union();  // 设备配置结构体
 
@@ -582,8 +582,8 @@ namespace RS485_HUB
 
                 // The receive thread is started only after Open succeeds, so it never polls a
                 // closed port; each successful open starts a new thread and overwrites this field.
-                rev_by_my = new Thread(Thread_usb_recv);    // 创建串口数据接收线程
-                rev_by_my.Start();                           // 启动接收处理线程
+                recv_thread = new Thread(Thread_usb_recv);    // 创建串口数据接收线程
+                recv_thread.Start();                           // 启动接收处理线程
 
                 isStartSucess = 1;
             }
@@ -612,13 +612,13 @@ namespace RS485_HUB
                 // Abort is retried up to 200 times at 1 ms intervals while the receive thread
                 // stays alive, so closing waits roughly 200 ms at most and then goes on to close
                 // the port regardless.
-                while (rev_by_my != null)
+                while (recv_thread != null)
                 {
                     if (loop_index == 200)
                         break;
-                    if (rev_by_my.IsAlive)
+                    if (recv_thread.IsAlive)
                     {
-                        rev_by_my.Abort();
+                        recv_thread.Abort();
                     }
                     else
                     {
@@ -846,7 +846,7 @@ namespace RS485_HUB
                 lb_status.Text = "读取完成";
                 // The structure is replaced only after every byte has parsed;
                 // give_val_2_ui_set_info then refreshes the controls from it.
-                app_TransmitDef_Union.App_transmit = app_TransmitDef_Union.App_transmit.Desserialize(insb_bytes);
+                app_TransmitDef_Union.App_transmit = app_TransmitDef_Union.App_transmit.Deserialize(insb_bytes);
                 give_val_2_ui_set_info();
             }
             catch (Exception e)

@@ -18,7 +18,7 @@ namespace RS485_HUB.struct_t
         public byte RunModel;
 
         /// <summary>
-        /// Writes the five port blocks in order 1 to 5, then the four hub-wide bytes. Desserialize
+        /// Writes the five port blocks in order 1 to 5, then the four hub-wide bytes. Deserialize
         /// reads back in this same order, so fields must not be reordered.
         /// </summary>
         public byte[] Serialize()

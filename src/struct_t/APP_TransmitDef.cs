@@ -27,7 +27,7 @@ namespace RS485_HUB.struct_t
         public APP_ConfTypeDef appConfTypeDef;
 
         /// <summary>
-        /// Board config, then app info, then app config; Desserialize depends on this exact order.
+        /// Board config, then app info, then app config; Deserialize depends on this exact order.
         /// </summary>
         public byte[] Serialize()
         {
@@ -48,33 +48,33 @@ namespace RS485_HUB.struct_t
         /// ReadByte throws EndOfStreamException, and a short ReadBytes result throws when it is
         /// indexed.
         /// </summary>
-        public APP_TransmitDef Desserialize(byte[] data)
+        public APP_TransmitDef Deserialize(byte[] data)
         {
-            APP_TransmitDef desserializeDef = new APP_TransmitDef();
+            APP_TransmitDef deserializeDef = new APP_TransmitDef();
             using (MemoryStream m = new MemoryStream(data))
             {
                 using (BinaryReader reader = new BinaryReader(m))
                 {
                     int index = 0;
-                    desserializeDef.boardCfgUnion = new BOARD_CFG_Type();
+                    deserializeDef.boardCfgUnion = new BOARD_CFG_Type();
                     // Board config block: 4 version bytes, 4 date bytes, three reserved bytes and
                     // the update flag, 12 bytes in all.
-                    desserializeDef.boardCfgUnion.version = (reader.ReadBytes(4));
+                    deserializeDef.boardCfgUnion.version = (reader.ReadBytes(4));
                     index += 4;
-                    desserializeDef.boardCfgUnion.Date = reader.ReadBytes(4);
+                    deserializeDef.boardCfgUnion.Date = reader.ReadBytes(4);
                     index += 4;
-                    desserializeDef.boardCfgUnion.Reserved1 = reader.ReadByte(); 
-                    desserializeDef.boardCfgUnion.Reserved2 = reader.ReadByte();
-                    desserializeDef.boardCfgUnion.Reserved3 = reader.ReadByte();
-                    desserializeDef.boardCfgUnion.update_flag = reader.ReadByte(); 
+                    deserializeDef.boardCfgUnion.Reserved1 = reader.ReadByte(); 
+                    deserializeDef.boardCfgUnion.Reserved2 = reader.ReadByte();
+                    deserializeDef.boardCfgUnion.Reserved3 = reader.ReadByte();
+                    deserializeDef.boardCfgUnion.update_flag = reader.ReadByte(); 
                     index += 4;
 
-                    desserializeDef.appInfoTypeDef = new App_InfoTypeDef();
-                    desserializeDef.appInfoTypeDef.Version = reader.ReadBytes(4); 
+                    deserializeDef.appInfoTypeDef = new App_InfoTypeDef();
+                    deserializeDef.appInfoTypeDef.Version = reader.ReadBytes(4); 
                     index += 4;
-                    desserializeDef.appInfoTypeDef.DeviceModel = reader.ReadBytes(12);
+                    deserializeDef.appInfoTypeDef.DeviceModel = reader.ReadBytes(12);
                     index += 12;
-                    desserializeDef.appInfoTypeDef.Date = reader.ReadBytes(4);
+                    deserializeDef.appInfoTypeDef.Date = reader.ReadBytes(4);
                     index += 4;
                     uint tempUint;
                     byte[] tempUintBytes;
@@ -88,20 +88,20 @@ namespace RS485_HUB.struct_t
                         tempUintBytes[1] = reader.ReadByte(); ;
                         tempUintBytes[0] = reader.ReadByte();
                         index += 4;
-                        desserializeDef.appInfoTypeDef.cpu_id[i] = Util.bytesTouInt2(tempUintBytes, 0);
+                        deserializeDef.appInfoTypeDef.cpu_id[i] = Util.bytesTouInt2(tempUintBytes, 0);
                     }
 
-                    desserializeDef.appConfTypeDef = new APP_ConfTypeDef();
-                    desserializeDef.appConfTypeDef.Usart1_Conf = new USART_ConfTypeDef();
-                    desserializeDef.appConfTypeDef.Usart2_Conf = new USART_ConfTypeDef();
-                    desserializeDef.appConfTypeDef.Usart3_Conf = new USART_ConfTypeDef();
-                    desserializeDef.appConfTypeDef.Usart4_Conf = new USART_ConfTypeDef();
-                    desserializeDef.appConfTypeDef.Usart5_Conf = new USART_ConfTypeDef();
+                    deserializeDef.appConfTypeDef = new APP_ConfTypeDef();
+                    deserializeDef.appConfTypeDef.Usart1_Conf = new USART_ConfTypeDef();
+                    deserializeDef.appConfTypeDef.Usart2_Conf = new USART_ConfTypeDef();
+                    deserializeDef.appConfTypeDef.Usart3_Conf = new USART_ConfTypeDef();
+                    deserializeDef.appConfTypeDef.Usart4_Conf = new USART_ConfTypeDef();
+                    deserializeDef.appConfTypeDef.Usart5_Conf = new USART_ConfTypeDef();
                     // The array holds the same references as the five port fields, so filling
                     // arr[i] fills the matching UsartN_Conf.
-                    USART_ConfTypeDef[] arr = new USART_ConfTypeDef[]{ desserializeDef.appConfTypeDef.Usart1_Conf ,desserializeDef.appConfTypeDef.Usart2_Conf ,
-                                                                       desserializeDef.appConfTypeDef.Usart3_Conf ,desserializeDef.appConfTypeDef.Usart4_Conf ,
-                                                                       desserializeDef.appConfTypeDef.Usart5_Conf };
+                    USART_ConfTypeDef[] arr = new USART_ConfTypeDef[]{ deserializeDef.appConfTypeDef.Usart1_Conf ,deserializeDef.appConfTypeDef.Usart2_Conf ,
+                                                                       deserializeDef.appConfTypeDef.Usart3_Conf ,deserializeDef.appConfTypeDef.Usart4_Conf ,
+                                                                       deserializeDef.appConfTypeDef.Usart5_Conf };
                     for (int usartIndex = 0; usartIndex < arr.Length; usartIndex++)
                     {
                         arr[usartIndex].OpenAddressValid = reader.ReadByte(); 
@@ -124,21 +124,21 @@ namespace RS485_HUB.struct_t
 
                         // The lengths come from Usart1_Conf, which is valid because every port
                         // uses the same UtilParam sizes.
-                        for (int i = 0; i < desserializeDef.appConfTypeDef.Usart1_Conf.AddrMask.Length; i++)
+                        for (int i = 0; i < deserializeDef.appConfTypeDef.Usart1_Conf.AddrMask.Length; i++)
                         {
                             tempUintBytes = reader.ReadBytes(2);
                             index += 2;
                             arr[usartIndex].AddrMask[i] = (UInt16)((tempUintBytes[1] << 8) + tempUintBytes[0]);
                         }
 
-                        for (int i = 0; i < desserializeDef.appConfTypeDef.Usart1_Conf.Addr.Length; i++)
+                        for (int i = 0; i < deserializeDef.appConfTypeDef.Usart1_Conf.Addr.Length; i++)
                         {
                             tempUintBytes = reader.ReadBytes(2);
                             index += 2;
                             arr[usartIndex].Addr[i] = (UInt16)((tempUintBytes[1] << 8) + tempUintBytes[0]);
                         }
 
-                        for (int i = 0; i < desserializeDef.appConfTypeDef.Usart1_Conf.WhiteList.Length; i++)
+                        for (int i = 0; i < deserializeDef.appConfTypeDef.Usart1_Conf.WhiteList.Length; i++)
                         {
                             tempUintBytes = reader.ReadBytes(2);
                             index += 2;
@@ -155,14 +155,14 @@ namespace RS485_HUB.struct_t
                     }
                     // After the five port blocks come the four hub-wide bytes, in the order
                     // APP_ConfTypeDef.Serialize writes them.
-                    desserializeDef.appConfTypeDef.Address_length = reader.ReadByte(); 
-                    desserializeDef.appConfTypeDef.Priority_Channel = reader.ReadByte();
-                    desserializeDef.appConfTypeDef.Addr_Offset = reader.ReadByte();
-                    desserializeDef.appConfTypeDef.RunModel = reader.ReadByte();
+                    deserializeDef.appConfTypeDef.Address_length = reader.ReadByte(); 
+                    deserializeDef.appConfTypeDef.Priority_Channel = reader.ReadByte();
+                    deserializeDef.appConfTypeDef.Addr_Offset = reader.ReadByte();
+                    deserializeDef.appConfTypeDef.RunModel = reader.ReadByte();
                     index += 4;
                 }
             }
-            return desserializeDef;
+            return deserializeDef;
         }
     }
 

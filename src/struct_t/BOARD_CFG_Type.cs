@@ -15,7 +15,7 @@ namespace RS485_HUB.struct_t
         public byte update_flag;    // 更新标志
         
         /// <summary>
-        /// Twelve bytes while version and Date keep their default 4-byte length. Desserialize reads
+        /// Twelve bytes while version and Date keep their default 4-byte length. Deserialize reads
         /// exactly this layout, so field order and sizes must stay as they are.
         /// </summary>
         public byte[] Serialize()

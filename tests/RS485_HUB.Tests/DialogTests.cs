@@ -86,7 +86,7 @@ namespace RS485_HUB.Tests
         [Fact]
         public void Exported_text_imports_to_the_same_image()
         {
-            APP_TransmitDef image = new APP_TransmitDef().Desserialize(Enumerable.Range(0, 748).Select(i => (byte)(i * 7)).ToArray());
+            APP_TransmitDef image = new APP_TransmitDef().Deserialize(Enumerable.Range(0, 748).Select(i => (byte)(i * 7)).ToArray());
             byte[] bytes = image.Serialize();
 
             // export_m writes ByteToHexStr; import_m reads it back two characters a byte
@@ -94,11 +94,11 @@ namespace RS485_HUB.Tests
             byte[] read = Util.SplitByLen(text, 2).Select(s => Util.StrToHexByte(s)[0]).ToArray();
 
             Assert.Equal(748 * 2, text.Length);
-            Assert.Equal(bytes, image.Desserialize(read).Serialize());
+            Assert.Equal(bytes, image.Deserialize(read).Serialize());
 
             // import_m shows the image; a priority channel past a two-channel list shows 不设置
             Form1 form = Ui.Make(() => new Form1());
-            Form1.app_TransmitDef_Union.App_transmit = image.Desserialize(read);
+            Form1.app_TransmitDef_Union.App_transmit = image.Deserialize(read);
             Form1.app_TransmitDef_Union.App_transmit.appInfoTypeDef.DeviceModel[6] = (byte)'2';
             Form1.app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel = 3;
             Ui.Run(() => form.give_val_2_ui_set_info());
