@@ -685,8 +685,6 @@ namespace RS485_HUB
         {
             try
             {
-                // tans is serialized here but never used in building the six-byte command frame.
-                byte[] tans = app_TransmitDef_Union.App_transmit.Serialize();
                 // The command frame is six bytes: two fixed header bytes, a command byte, a
                 // subcommand byte, and two fixed trailer bytes. The reset and factory threads use
                 // the same layout.
@@ -796,7 +794,6 @@ namespace RS485_HUB
         {
             try
             {
-                byte[] tans = app_TransmitDef_Union.App_transmit.Serialize();
                 byte[] sendig = new byte[6];
                 sendig[0] = 104;
                 sendig[1] = 58;
@@ -895,7 +892,6 @@ namespace RS485_HUB
         {
             try
             {
-                byte[] tans = app_TransmitDef_Union.App_transmit.Serialize();
                 byte[] sendig = new byte[6];
                 sendig[0] = 104;
                 sendig[1] = 58;

@@ -68,14 +68,13 @@ namespace RS485_HUB
                 int temp_tail = 4;
                 // This is the payload size of each reply. For example, a READ_PACKAGE_EVERY_I of
                 // 525 gives 525 - 9 - 4 = 512 data bytes.
-                int temp_data_len = (int)(UtilParam.READ_PACKAGE_EVERY_I - temp_head - temp_tail);//数据长度
+                int temp_data_len = UtilParam.READ_PACKAGE_EVERY_I - temp_head - temp_tail;//数据长度
                 byte[] temp_master_recv = new byte[temp_data_len];
                 // Sized to the local serialized length, so bytes the device sends beyond that
                 // length are dropped.
                 byte[] temp_package_send = new byte[temp_write_arr.Length];
                 int temp_package_send_index = 0;
 
-                uint[] cpu_bt_1;
                 // Each pass sends one 11-byte request that carries only the packet index, then
                 // waits for one fixed-length reply.
                 for (int i = 0; i < count; i++)
@@ -237,22 +236,19 @@ namespace RS485_HUB
                 //获取cpuid
                 string serial_str = "";
                 Serial_num serialNum = new Serial_num();
-                Serial_num serialNum_tempx = new Serial_num();
                 // A new serial-number object is filled from the received CPU id and used only to
                 // build the displayed serial string.
-                serialNum_tempx.cpu_id = app_TransmitDef_Union.App_transmit.appInfoTypeDef.cpu_id;
-                serial_str = "" + serial_str;
-                cpu_bt_1 = serialNum_tempx.cpu_id;
+                serialNum.cpu_id = app_TransmitDef_Union.App_transmit.appInfoTypeDef.cpu_id;
                 uint sum_cpu = 0;
                 // The shown serial is the first CPU id byte as hex, padded to 8 characters,
                 // followed by the sum of all id bytes in hex. For example, first byte 0x1A with
                 // sum 0x3F2 gives "0000001A3F2".
-                for (int k = 0; k < serialNum_tempx.cpu_id.Length; k++)
+                for (int k = 0; k < serialNum.cpu_id.Length; k++)
                 {
-                    sum_cpu = sum_cpu + cpu_bt_1[k];
+                    sum_cpu = sum_cpu + serialNum.cpu_id[k];
                     if(k == 0)
                     {
-                        serial_str = serial_str + cpu_bt_1[k].ToString("X2").PadLeft(8, '0');
+                        serial_str = serial_str + serialNum.cpu_id[k].ToString("X2").PadLeft(8, '0');
                     }
                     
                 }
@@ -288,11 +284,9 @@ namespace RS485_HUB
 
                     lb_deviceModel.Text = "ZALDETEC-"+ System.Text.Encoding.ASCII.GetString(app_TransmitDef_Union.App_transmit.appInfoTypeDef.DeviceModel);
                     lb_serinum.Text = serial_str;//显示序列码
-                    byte[] _int_byte = new byte[1];
                     // Byte 6 of the model string is read as an ASCII digit, and that digit sets
                     // how many ports are enabled further down.
-                    _int_byte[0] = app_TransmitDef_Union.App_transmit.appInfoTypeDef.DeviceModel[6];//获取设备类型
-                    UtilParam.DEV_TYPE = Util.change_str_to_num_int(System.Text.Encoding.ASCII.GetString(_int_byte));
+                    UtilParam.DEV_TYPE = Util.change_str_to_num_int(System.Text.Encoding.ASCII.GetString(new byte[] { app_TransmitDef_Union.App_transmit.appInfoTypeDef.DeviceModel[6] }));//获取设备类型
 
                     // RS485-1 RS485-2 RS485-3 RS485-4 Usart2_Conf
                     cmb_baud_rs485_1.Text = "" + app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart1_Conf.BaudRate;
@@ -341,8 +335,6 @@ namespace RS485_HUB
                     {
                         cb_rs485_1_white_list_switch.Checked =false;
                     }
-
-                    _temp_byte = app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart1_Conf.OpenAddressValid;
 
                     if ((_temp_byte & 0x01) == 0x01)
                     {
@@ -402,8 +394,6 @@ namespace RS485_HUB
                         cb_rs485_2_white_list_switch.Checked = false;
                     }
 
-                    _temp_byte = app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart2_Conf.OpenAddressValid;
-
                     if ((_temp_byte & 0x01) == 0x01)
                     {
                         cb_rs485_2_addr_filter_switch.Checked = true;
@@ -459,8 +449,6 @@ namespace RS485_HUB
                     {
                         cb_rs485_3_white_list_switch.Checked = false;
                     }
-
-                    _temp_byte = app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart3_Conf.OpenAddressValid;
 
                     if ((_temp_byte & 0x01) == 0x01)
                     {
@@ -519,8 +507,6 @@ namespace RS485_HUB
                         cb_rs485_4_white_list_switch.Checked = false;
                     }
 
-                    _temp_byte = app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart4_Conf.OpenAddressValid;
-
                     if ((_temp_byte & 0x01) == 0x01)
                     {
                         cb_rs485_4_addr_filter_switch.Checked = true;
@@ -578,8 +564,6 @@ namespace RS485_HUB
                         cb_rs485_5_white_list_switch.Checked = false;
                     }
 
-                    _temp_byte = app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart5_Conf.OpenAddressValid;
-
                     if ((_temp_byte & 0x01) == 0x01)
                     {
                         cb_rs485_5_addr_filter_switch.Checked = true;
@@ -609,7 +593,7 @@ namespace RS485_HUB
                         rb_runmodel_3.Checked = true;
                     }
 
-                    byte _byte = (byte)(app_TransmitDef_Union.App_transmit.appConfTypeDef.Address_length);
+                    byte _byte = app_TransmitDef_Union.App_transmit.appConfTypeDef.Address_length;
                     // The address length must be 1 or 2. Anything else is shown as 1.
                     if (_byte == 1  || _byte ==2)
                     {
@@ -617,7 +601,7 @@ namespace RS485_HUB
                     }
                     else
                     {
-                        cmb_addr_length.Text = "" + 1;
+                        cmb_addr_length.Text = "1";
                     }
 
                     // A type of 2 enables ports 2 and 3, and a type of 4 enables ports 2 to 5. Any
@@ -633,13 +617,13 @@ namespace RS485_HUB
                         // are CH2 onward. A stored Priority_Channel larger than DEV_TYPE shows 0.
                         IList<string> arr = new List<string>();
                         arr.Add("不设置");
-                        for (int i = 0; i < (int)(UtilParam.DEV_TYPE); i++)
+                        for (int i = 0; i < UtilParam.DEV_TYPE; i++)
                         {
                             arr.Add("CH" + (i + 2));
                         }
                         cmb_priority_Channel.DataSource = arr;
 
-                        cmb_priority_Channel.SelectedIndex = app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel < arr.Count ? (int)(app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel) : 0;
+                        cmb_priority_Channel.SelectedIndex = app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel < arr.Count ? app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel : 0;
                     }
                     else if (UtilParam.DEV_TYPE == 4)
                     {
@@ -650,13 +634,13 @@ namespace RS485_HUB
 
                         IList<string> arr = new List<string>();
                         arr.Add("不设置");
-                        for (int i = 0; i < (int)(UtilParam.DEV_TYPE); i++)
+                        for (int i = 0; i < UtilParam.DEV_TYPE; i++)
                         {
                             arr.Add("CH" + (i + 2));
                         }
                         cmb_priority_Channel.DataSource = arr;
 
-                        cmb_priority_Channel.SelectedIndex = app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel < arr.Count ? (int)(app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel) : 0;
+                        cmb_priority_Channel.SelectedIndex = app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel < arr.Count ? app_TransmitDef_Union.App_transmit.appConfTypeDef.Priority_Channel : 0;
                     }
                     else
                     {
@@ -793,7 +777,7 @@ namespace RS485_HUB
                         usb_recv_index = 0;
                     }
 
-                    { serial_.Write(upload_circle, 0, _send_len); }
+                    serial_.Write(upload_circle, 0, _send_len);
 
                     // Ordinary packets and the last packet each have their own expected reply
                     // length.

@@ -18,11 +18,9 @@ namespace RS485_HUB
         public void give_val_2_ui_set_info()
         {
             string temp = "";
-            Serial_num read_serial = new Serial_num();
             Serial_num write_serial = new Serial_num();
 
             write_serial.cpu_id = app_TransmitDef_Union.App_transmit.appInfoTypeDef.cpu_id;
-            temp = temp ?? "";
             uint add = 0; 
             // The loop sums every cpu_id byte into an unsigned total. Only the first byte is
             // appended to temp, padded to eight characters, so a first byte of 0x1A gives
@@ -318,7 +316,7 @@ namespace RS485_HUB
                 }
                 else
                 {
-                    cmb_addr_length.Text = 1 + "";
+                    cmb_addr_length.Text = "1";
                 }
                 // Two channels enable port groups 2 and 3, four channels enable groups 2 through
                 // 5, and any other count disables all of them.

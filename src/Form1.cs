@@ -405,10 +405,7 @@ namespace RS485_HUB
                 string str = "";
                 while ((str = sr.ReadLine()) != null)
                 {
-                    str_all_lines = str.ToString();
-                    // This result is discarded; the line only makes lines with no ':' throw
-                    // ArgumentOutOfRange early, which ends reading for the rest of the file.
-                    str_all_lines.Substring(0, str_all_lines.IndexOf(":"));
+                    str_all_lines = str;
                     // Each line is "key:value", split at the first ':' so a value may itself
                     // contain ':' (e.g. "cm_serialport:COM3" gives key "cm_serialport", value
                     // "COM3"). A repeated key makes Add throw, which stops reading at that line.
@@ -807,7 +804,7 @@ namespace RS485_HUB
                     String line;
                     while ((line = sr.ReadLine()) != null)
                     {
-                        readString += line.ToString();
+                        readString += line;
                     }
                     sr.Close();
                 }

@@ -55,39 +55,30 @@ namespace RS485_HUB.struct_t
             {
                 using (BinaryReader reader = new BinaryReader(m))
                 {
-                    int index = 0;
                     deserializeDef.boardCfgUnion = new BOARD_CFG_Type();
                     // Board config block: 4 version bytes, 4 date bytes, three reserved bytes and
                     // the update flag, 12 bytes in all.
-                    deserializeDef.boardCfgUnion.version = (reader.ReadBytes(4));
-                    index += 4;
+                    deserializeDef.boardCfgUnion.version = reader.ReadBytes(4);
                     deserializeDef.boardCfgUnion.Date = reader.ReadBytes(4);
-                    index += 4;
                     deserializeDef.boardCfgUnion.Reserved1 = reader.ReadByte(); 
                     deserializeDef.boardCfgUnion.Reserved2 = reader.ReadByte();
                     deserializeDef.boardCfgUnion.Reserved3 = reader.ReadByte();
                     deserializeDef.boardCfgUnion.update_flag = reader.ReadByte(); 
-                    index += 4;
 
                     deserializeDef.appInfoTypeDef = new App_InfoTypeDef();
                     deserializeDef.appInfoTypeDef.Version = reader.ReadBytes(4); 
-                    index += 4;
                     deserializeDef.appInfoTypeDef.DeviceModel = reader.ReadBytes(12);
-                    index += 12;
                     deserializeDef.appInfoTypeDef.Date = reader.ReadBytes(4);
-                    index += 4;
-                    uint tempUint;
                     byte[] tempUintBytes;
                     // Each cpu_id is read as four bytes stored in reverse order before
                     // Util.bytesTouInt2 converts them.
                     for (int i = 0; i < 3; i++)
                     {
                         tempUintBytes = new byte[4];
-                        tempUintBytes[3] = reader.ReadByte(); ;
-                        tempUintBytes[2] = reader.ReadByte(); ;
-                        tempUintBytes[1] = reader.ReadByte(); ;
+                        tempUintBytes[3] = reader.ReadByte();
+                        tempUintBytes[2] = reader.ReadByte();
+                        tempUintBytes[1] = reader.ReadByte();
                         tempUintBytes[0] = reader.ReadByte();
-                        index += 4;
                         deserializeDef.appInfoTypeDef.cpu_id[i] = Util.bytesTouInt2(tempUintBytes, 0);
                     }
 
@@ -108,18 +99,13 @@ namespace RS485_HUB.struct_t
                         arr[usartIndex].Parity = reader.ReadByte(); 
                         arr[usartIndex].WordLength = reader.ReadByte();
                         arr[usartIndex].StopBite = reader.ReadByte();
-                        index += 4;
 
-                        tempUintBytes = new byte[2];
                         tempUintBytes = reader.ReadBytes(2);
-                        index += 2;
                         // Little-endian, the order BinaryWriter wrote it in. For example, bytes
                         // 0x10, 0x27 give 0x2710 = 10000.
                         arr[usartIndex].OutTime = (UInt16)((tempUintBytes[1] << 8) + tempUintBytes[0]);
 
-                        tempUintBytes = new byte[2];
                         tempUintBytes = reader.ReadBytes(2);
-                        index += 2;
                         arr[usartIndex].PackTime = (UInt16)((tempUintBytes[1] << 8) + tempUintBytes[0]);
 
                         // The lengths come from Usart1_Conf, which is valid because every port
@@ -127,30 +113,26 @@ namespace RS485_HUB.struct_t
                         for (int i = 0; i < deserializeDef.appConfTypeDef.Usart1_Conf.AddrMask.Length; i++)
                         {
                             tempUintBytes = reader.ReadBytes(2);
-                            index += 2;
                             arr[usartIndex].AddrMask[i] = (UInt16)((tempUintBytes[1] << 8) + tempUintBytes[0]);
                         }
 
                         for (int i = 0; i < deserializeDef.appConfTypeDef.Usart1_Conf.Addr.Length; i++)
                         {
                             tempUintBytes = reader.ReadBytes(2);
-                            index += 2;
                             arr[usartIndex].Addr[i] = (UInt16)((tempUintBytes[1] << 8) + tempUintBytes[0]);
                         }
 
                         for (int i = 0; i < deserializeDef.appConfTypeDef.Usart1_Conf.WhiteList.Length; i++)
                         {
                             tempUintBytes = reader.ReadBytes(2);
-                            index += 2;
                             arr[usartIndex].WhiteList[i] = (UInt16)((tempUintBytes[1] << 8) + tempUintBytes[0]);
                         }
                         // BaudRate uses the same reversed byte order as cpu_id.
                         tempUintBytes = new byte[4];
-                        tempUintBytes[3] = reader.ReadByte(); ;
-                        tempUintBytes[2] = reader.ReadByte(); ;
-                        tempUintBytes[1] = reader.ReadByte(); ;
+                        tempUintBytes[3] = reader.ReadByte();
+                        tempUintBytes[2] = reader.ReadByte();
+                        tempUintBytes[1] = reader.ReadByte();
                         tempUintBytes[0] = reader.ReadByte();
-                        index += 4;
                         arr[usartIndex].BaudRate = Util.bytesTouInt2(tempUintBytes, 0);
                     }
                     // After the five port blocks come the four hub-wide bytes, in the order
@@ -159,7 +141,6 @@ namespace RS485_HUB.struct_t
                     deserializeDef.appConfTypeDef.Priority_Channel = reader.ReadByte();
                     deserializeDef.appConfTypeDef.Addr_Offset = reader.ReadByte();
                     deserializeDef.appConfTypeDef.RunModel = reader.ReadByte();
-                    index += 4;
                 }
             }
             return deserializeDef;
