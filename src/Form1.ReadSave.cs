@@ -64,7 +64,7 @@ namespace RS485_HUB
                 // ".E" tail, in the byte order 0x45, 0x2E.
                 byte[] data = new byte[UtilParam.READ_PACKAGE_EVERY_I];
                 byte[] temp_bt = new byte[2];
-                int temp_head = 9;
+                int temp_head = UtilParam.data_head_z;
                 int temp_tail = 4;
                 // This is the payload size of each reply. For example, a READ_PACKAGE_EVERY_I of
                 // 525 gives 525 - 9 - 4 = 512 data bytes.
@@ -171,7 +171,7 @@ namespace RS485_HUB
                     }
 
                     //功能码错误
-                    if (!(data[0] == 0x68 && data[1] == 0x3A && data[2] == 0x52) || !(data[3] == 0x01))
+                    if (!(data[0] == 0x68 && data[1] == 0x3A && data[2] == UtilParam.READ_CMD) || !(data[3] == UtilParam.READ_INFO_CMD))
                     {
                         this.Invoke(new EventHandler(delegate {
                             lb_status.Text = "读取信息失败,接收数据错误，请检查！";
@@ -709,7 +709,7 @@ namespace RS485_HUB
                     upload_circle = new byte[533];
                     upload_circle[idx++] = 0x68;
                     upload_circle[idx++] = 0x3A;
-                    upload_circle[idx++] = 0x57;
+                    upload_circle[idx++] = UtilParam.WRITE_CMD;
                     upload_circle[idx++] = UtilParam.WRITE_INFO_CMD;
                     if (upload_package_idx == upload_package_count - 1)//最后一包
                     {
@@ -827,7 +827,7 @@ namespace RS485_HUB
                     //回复内容头、尾不正确
 
                     //收到回复，
-                    if (!(usb_recv_frame[0] == 0x68 && usb_recv_frame[1] == 0x3A && usb_recv_frame[2] == 0x57 && usb_recv_frame[_wait4rev - 2] == 0x45 && usb_recv_frame[_wait4rev - 1] == 0x2E))
+                    if (!(usb_recv_frame[0] == 0x68 && usb_recv_frame[1] == 0x3A && usb_recv_frame[2] == UtilParam.WRITE_CMD && usb_recv_frame[_wait4rev - 2] == 0x45 && usb_recv_frame[_wait4rev - 1] == 0x2E))
                     {
                         UtilParam.working = 0;
                         this.Invoke(new EventHandler(delegate
