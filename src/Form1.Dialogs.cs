@@ -125,7 +125,7 @@ namespace RS485_HUB
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 MessageBoxEx.Show(this,"打开升级窗口失败");
             }
@@ -173,7 +173,7 @@ namespace RS485_HUB
                     lb_status.ForeColor = Color.Blue;
                 }));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure while enumerating ports is reported only in the status label.
                 this.Invoke(new EventHandler(delegate
@@ -194,7 +194,7 @@ namespace RS485_HUB
                 byte addr_length = byte.Parse(cmb_addr_length.Text);
                 app_TransmitDef_Union.App_transmit.appConfTypeDef.Address_length = addr_length;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
            
@@ -266,7 +266,7 @@ namespace RS485_HUB
                 lb_status.Text = "导出完成（导出内容为最近一次的设置内容）,文件已导出到 " + stAllPath + " .";
                 lb_status.ForeColor = Color.Red;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 lb_status.Text = "导出异常";
                 lb_status.ForeColor = Color.Red;
