@@ -106,7 +106,7 @@ namespace RS485_HUB
             {
                 // The settings are saved as one "name:value" pair per line, with "\n" separators.
                 // Whatever loads this file at startup has to accept exactly these keys.
-                String con_informaiotn = "cm_serialport:" + cm_serialport.Text + "\n" +
+                String con_information = "cm_serialport:" + cm_serialport.Text + "\n" +
                     "com_baudrate_show:" + com_baudrate_show.Text + "\n" +
                     "comDataBits:" + comDataBits.Text + "\n" +
                     "comParityBits:" + comParityBits.Text + "\n" +
@@ -115,20 +115,20 @@ namespace RS485_HUB
                 // Both branches open the file with FileMode.Create, which truncates it. The only
                 // difference is that the existing-file branch uses WriteLine, so that file ends
                 // with a trailing newline.
-                if (!File.Exists(UtilParam.Local_Connection_Information_Folder_URL))
+                if (!File.Exists(UtilParam.Local_Connection_Information_File))
                 {
-                    FileStream file2 = new FileStream(UtilParam.Local_Connection_Information_Folder_URL, FileMode.Create, FileAccess.Write);
+                    FileStream file2 = new FileStream(UtilParam.Local_Connection_Information_File, FileMode.Create, FileAccess.Write);
                     StreamWriter streamWriter2 = new StreamWriter(file2);
-                    streamWriter2.Write(con_informaiotn);
+                    streamWriter2.Write(con_information);
                     streamWriter2.Close();
                     file2.Flush();
                     file2.Close();
                 }
                 else
                 {
-                    FileStream file2 = new FileStream(UtilParam.Local_Connection_Information_Folder_URL, FileMode.Create, FileAccess.Write);
+                    FileStream file2 = new FileStream(UtilParam.Local_Connection_Information_File, FileMode.Create, FileAccess.Write);
                     StreamWriter streamWriter2 = new StreamWriter(file2);
-                    streamWriter2.WriteLine(con_informaiotn);
+                    streamWriter2.WriteLine(con_information);
                     streamWriter2.Close();
                     file2.Close();
                 }
@@ -688,13 +688,13 @@ namespace RS485_HUB
                 // The command frame is six bytes: two fixed header bytes, a command byte, a
                 // subcommand byte, and two fixed trailer bytes. The reset and factory threads use
                 // the same layout.
-                byte[] sendig = new byte[6];
-                sendig[0] = 104;
-                sendig[1] = 58;
-                sendig[2] = UtilParam.SET_CMD;
-                sendig[3] = UtilParam.SET_T_CMD;
-                sendig[4] = 69;
-                sendig[5] = 46;
+                byte[] send_frame = new byte[6];
+                send_frame[0] = 104;
+                send_frame[1] = 58;
+                send_frame[2] = UtilParam.SET_CMD;
+                send_frame[3] = UtilParam.SET_T_CMD;
+                send_frame[4] = 69;
+                send_frame[5] = 46;
 
                 if (!serial_.IsOpen)
                 {
@@ -713,7 +713,7 @@ namespace RS485_HUB
                     // fill usb_recv_frame and REV_LEN.
                     UtilParam.REV_LEN = 0;
                     usb_recv_index = 0;
-                    serial_.Write(sendig, 0, sendig.Length);
+                    serial_.Write(send_frame, 0, send_frame.Length);
                 }
                 // This is a fixed wait of 199 calls to Util.delayUs(1) and it does not stop early
                 // on a reply. It also does not scale with MAX_TIME the way the reset and factory
@@ -734,7 +734,7 @@ namespace RS485_HUB
                     return;
                 }
 
-                if (UtilParam.REV_LEN < sendig.Length)
+                if (UtilParam.REV_LEN < send_frame.Length)
                 {
                     UtilParam.working = 0;
                     this.Invoke(new EventHandler(delegate
@@ -794,13 +794,13 @@ namespace RS485_HUB
         {
             try
             {
-                byte[] sendig = new byte[6];
-                sendig[0] = 104;
-                sendig[1] = 58;
-                sendig[2] = UtilParam.WRITE_CMD;
-                sendig[3] = UtilParam.RESET_CMD;
-                sendig[4] = 69;
-                sendig[5] = 46;
+                byte[] send_frame = new byte[6];
+                send_frame[0] = 104;
+                send_frame[1] = 58;
+                send_frame[2] = UtilParam.WRITE_CMD;
+                send_frame[3] = UtilParam.RESET_CMD;
+                send_frame[4] = 69;
+                send_frame[5] = 46;
 
                 if (!serial_.IsOpen)
                 {
@@ -816,7 +816,7 @@ namespace RS485_HUB
                 {
                     UtilParam.REV_LEN = 0;
                     usb_recv_index = 0;
-                    serial_.Write(sendig, 0, sendig.Length);
+                    serial_.Write(send_frame, 0, send_frame.Length);
                 }
 
                 int times = 0;
@@ -825,7 +825,7 @@ namespace RS485_HUB
                 while (times < UtilParam.MAX_TIME)
                 {
                     times++;
-                    if (times >= UtilParam.MAX_TIME || UtilParam.REV_LEN == sendig.Length)
+                    if (times >= UtilParam.MAX_TIME || UtilParam.REV_LEN == send_frame.Length)
                     {
                         break;
                     }
@@ -843,7 +843,7 @@ namespace RS485_HUB
                     return;
                 }
 
-                if (UtilParam.REV_LEN < sendig.Length)
+                if (UtilParam.REV_LEN < send_frame.Length)
                 {
                     UtilParam.working = 0;
                     this.Invoke(new EventHandler(delegate
@@ -892,13 +892,13 @@ namespace RS485_HUB
         {
             try
             {
-                byte[] sendig = new byte[6];
-                sendig[0] = 104;
-                sendig[1] = 58;
-                sendig[2] = UtilParam.WRITE_CMD;
-                sendig[3] = UtilParam.DEFAULT_CMD;
-                sendig[4] = 69;
-                sendig[5] = 46;
+                byte[] send_frame = new byte[6];
+                send_frame[0] = 104;
+                send_frame[1] = 58;
+                send_frame[2] = UtilParam.WRITE_CMD;
+                send_frame[3] = UtilParam.DEFAULT_CMD;
+                send_frame[4] = 69;
+                send_frame[5] = 46;
                 if (!serial_.IsOpen)
                 {
                     UtilParam.working = 0;
@@ -913,14 +913,14 @@ namespace RS485_HUB
                 {
                     UtilParam.REV_LEN = 0;
                     usb_recv_index = 0;
-                    serial_.Write(sendig, 0, sendig.Length);
+                    serial_.Write(send_frame, 0, send_frame.Length);
                 }
 
                 int times = 0;
                 while (times < UtilParam.MAX_TIME)
                 {
                     times++;
-                    if (times >= UtilParam.MAX_TIME || UtilParam.REV_LEN == sendig.Length)
+                    if (times >= UtilParam.MAX_TIME || UtilParam.REV_LEN == send_frame.Length)
                     {
                         break;
                     }
@@ -939,7 +939,7 @@ namespace RS485_HUB
 
                 // The factory reset needs a reply of exactly six bytes. Reset, by contrast, also
                 // accepts a longer reply.
-                if (sendig.Length != UtilParam.REV_LEN)
+                if (send_frame.Length != UtilParam.REV_LEN)
                 {
                     UtilParam.working = 0;
                     this.Invoke(new EventHandler(delegate

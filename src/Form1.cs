@@ -383,12 +383,11 @@ namespace RS485_HUB
             app_TransmitDef_Union.App_transmit.appConfTypeDef.Usart5_Conf = new USART_ConfTypeDef();
 
             //初始化本地串口配置文件
-            string Local_Connection_Information_Folder_URL = UtilParam.Local_Connection_Information_Folder_URL;
             // Creates an empty settings file on first run so the read below finds a file; an empty
             // file then leaves every default in place.
-            if (!File.Exists(Local_Connection_Information_Folder_URL))
+            if (!File.Exists(UtilParam.Local_Connection_Information_File))
             {
-                FileStream fs1 = new FileStream(Local_Connection_Information_Folder_URL, FileMode.Create, FileAccess.Write);//创建写入文件 
+                FileStream fs1 = new FileStream(UtilParam.Local_Connection_Information_File, FileMode.Create, FileAccess.Write);//创建写入文件 
                 StreamWriter sw = new StreamWriter(fs1);
                 fs1.Flush();
                 fs1.Close();
@@ -400,7 +399,7 @@ namespace RS485_HUB
             StreamReader sr = null;
             try
             {
-                sr = new StreamReader(Local_Connection_Information_Folder_URL, Encoding.UTF8);
+                sr = new StreamReader(UtilParam.Local_Connection_Information_File, Encoding.UTF8);
 
                 string str = "";
                 while ((str = sr.ReadLine()) != null)
@@ -669,8 +668,8 @@ namespace RS485_HUB
                 // marked as closed.
                 UtilParam.CONSTATUS = 0;
                 // 判断是否连接
-                int str_off = open_serial();
-                if (str_off == 1)
+                int open_result = open_serial();
+                if (open_result == 1)
                 {
                     UtilParam.CONSTATUS = 1;
                     this.Invoke(new EventHandler(delegate
@@ -682,9 +681,9 @@ namespace RS485_HUB
                 }
                 else
                 {
-                    //closeSerial 返回值
-                    int closeStr = close_serial();
-                    if (closeStr == 1)
+                    //close_serial 返回值
+                    int close_result = close_serial();
+                    if (close_result == 1)
                     {
                         UtilParam.CONSTATUS = 0;
                         UtilParam.READSTATUS = 0;
@@ -715,8 +714,8 @@ namespace RS485_HUB
                 if (UtilParam.CONSTATUS == 0)
                 {
                     // 判断是否连接
-                    int str_off = open_serial();
-                    if (str_off == 1)
+                    int open_result = open_serial();
+                    if (open_result == 1)
                     {
                         UtilParam.CONSTATUS = 1;
                         this.Invoke(new EventHandler(delegate
@@ -733,9 +732,9 @@ namespace RS485_HUB
                 }
                 else if (UtilParam.CONSTATUS == 1)
                 {
-                    //closeSerial 返回值
-                    int closeStr = close_serial();
-                    if (closeStr == 1)
+                    //close_serial 返回值
+                    int close_result = close_serial();
+                    if (close_result == 1)
                     {
                         UtilParam.CONSTATUS = 0;
                         UtilParam.READSTATUS = 0;

@@ -13,7 +13,7 @@ namespace RS485_HUB
         public static string ver = "V1.0.0";
 
         // 本地串口配置文件（与程序同目录）
-        public static string Local_Connection_Information_Folder_URL = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Local_Connection_Information.txt");
+        public static string Local_Connection_Information_File = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Local_Connection_Information.txt");
         // 最近一次的固件文件
         public static string upg_file_url = "";
 

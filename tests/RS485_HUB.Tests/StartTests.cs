@@ -13,7 +13,7 @@ namespace RS485_HUB.Tests
         {
             string[] ports = SerialPort.GetPortNames();
             string port = ports.Length > 0 ? ports[0] : "/tmp/ttyHUB0";
-            File.WriteAllText(UtilParam.Local_Connection_Information_Folder_URL,
+            File.WriteAllText(UtilParam.Local_Connection_Information_File,
                 "cm_serialport:" + port + "\ncom_baudrate_show:9600\ncomDataBits:8\ncomParityBits:EVEN\ncomStopBits:2\nupg_file_url:/tmp/fw.bin\n");
 
             Form1 form = Ui.Make(() => new Form1());
@@ -30,11 +30,11 @@ namespace RS485_HUB.Tests
         [Fact]
         public void Start_without_settings_creates_the_file_and_keeps_the_defaults()
         {
-            File.Delete(UtilParam.Local_Connection_Information_Folder_URL);
+            File.Delete(UtilParam.Local_Connection_Information_File);
 
             Form1 form = Ui.Make(() => new Form1());
 
-            Assert.True(File.Exists(UtilParam.Local_Connection_Information_Folder_URL));
+            Assert.True(File.Exists(UtilParam.Local_Connection_Information_File));
             Assert.Equal("115200", Ui.Text(form, "com_baudrate_show"));
             Assert.Equal("NONE", Ui.Text(form, "comParityBits"));
             Assert.Equal("", Ui.Text(form, "lb_status"));
@@ -43,7 +43,7 @@ namespace RS485_HUB.Tests
         [Fact]
         public void Start_with_a_settings_file_missing_a_key_says_so()
         {
-            File.WriteAllText(UtilParam.Local_Connection_Information_Folder_URL, "cm_serialport:/tmp/ttyHUB0\ncom_baudrate_show:9600\n");
+            File.WriteAllText(UtilParam.Local_Connection_Information_File, "cm_serialport:/tmp/ttyHUB0\ncom_baudrate_show:9600\n");
 
             Form1 form = Ui.Make(() => new Form1());
 
